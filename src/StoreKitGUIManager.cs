@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// All behaviour comes from Prime31.MonoBehaviourGUI.
+/// </summary>
+public class StoreKitGUIManager : Prime31.MonoBehaviourGUI
+{}
