@@ -38,6 +38,7 @@ public class IntroScene : MonoBehaviour {
 		isParentalGatePressed = false;
 		
 		startupCounter = PlayerPrefs.GetInt("startupCounter", 0);
+		PlayerPrefs.SetInt("startupCounter", startupCounter + 1);
 		lastPromoShown = PlayerPrefs.GetInt("lastPromoShown", 0);
 	}
 	

@@ -228,7 +228,7 @@ public class Monitor : MonoBehaviour {
 	}
 
 	public bool isVideoPreviewNotSelected() {
-		if (videoPreview.mode == VideoPreview.Modes.NotSelected) {
+		if (videoPreview.mode == VideoPreview.VideoPreviewModes.Off) {
 			return true;
 		}
 		return false;
@@ -633,8 +633,8 @@ public class Monitor : MonoBehaviour {
 	}
 	
 	public void UpdateTimestamp() {
-		// The clock only shows while the preview is in NotSelected mode.
-		if (videoPreview.mode == VideoPreview.Modes.NotSelected) {
+		// The clock only shows while the preview is not selected (Off mode).
+		if (videoPreview.mode == VideoPreview.VideoPreviewModes.Off) {
 			System.DateTime time = System.DateTime.Now;
 			videoTimestamp.Text = time.ToString("HH:mm:ss");
 		}

@@ -75,9 +75,8 @@ public class RasteredLever : MonoBehaviour
 				if (game.gameInput.isTouchMoved [finger]) {
 	
 					
-					// Reads touch zero's position although the finger is stored; normalised to
-					// 0..1 across the lever width.
-					float pixelPosFinger	= (game.gameInput.touchPosition [0].x - lowerLeftInPixel.x) / widthInPixel;
+					// The finger's position, normalised to 0..1 across the lever width.
+					float pixelPosFinger	= (game.gameInput.touchPosition [finger].x - lowerLeftInPixel.x) / widthInPixel;
 							
 					pixelPosFinger 		= Mathf.Clamp	(pixelPosFinger,	0		,1);
 		

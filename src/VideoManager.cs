@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Threading;
 using System.Runtime.InteropServices;
 using System.Runtime;
+using SkiaSharp;
 
 
 
@@ -272,11 +273,37 @@ public class VideoManager : MonoBehaviour
 	{	
 		
 		webCamTexture.GetPixels32 (videoData);
+		Color32ToByteArray (webCamTexture.width, webCamTexture.height);
+		jpegBytes = EncodeJPEG (pixelResult, (int)dimension.x, (int)dimension.y);
 		encodingTaskCompleted = true;
 
 	}
 	
 	
+	/// <summary>
+	/// RGB rows come bottom first, as the engine keeps pixels; the JPEG starts with the top row.
+	/// </summary>
+	private static byte[] EncodeJPEG (byte[] rgb, int w, int h)
+	{
+		byte[] rgba = new byte[w * h * 4];
+		for (int y = 0; y < h; y++) {
+			for (int x = 0; x < w; x++) {
+				int s = (y * w + x) * 3;
+				int d = ((h - 1 - y) * w + x) * 4;
+				rgba [d] = rgb [s];
+				rgba [d + 1] = rgb [s + 1];
+				rgba [d + 2] = rgb [s + 2];
+				rgba [d + 3] = 255;
+			}
+		}
+		using (SKBitmap bitmap = new SKBitmap (w, h, SKColorType.Rgba8888, SKAlphaType.Opaque)) {
+			Marshal.Copy (rgba, 0, bitmap.GetPixels (), rgba.Length);
+			using (SKData data = bitmap.Encode (SKEncodedImageFormat.Jpeg, 80)) {
+				return data.ToArray ();
+			}
+		}
+	}
+
 	private void Color32ToByteArray (int w, int h)
 	{	
 		
