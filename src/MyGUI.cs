@@ -47,7 +47,7 @@ public class MyGUI : MonoBehaviour
 	/// <summary>
 	/// Height in view units of one unit of text size, for the stacked elements.
 	/// </summary>
-	public static float STACK_HEIGHT = 0.4f;
+	public static float STACK_HEIGHT = 0.3f;
 	/// <summary>
 	/// Elements lie this much in front of their container.
 	/// </summary>
