@@ -335,6 +335,8 @@ public class MyGUI : MonoBehaviour
 	{
 		LabelCC label = NewQuad<LabelCC>("Label", parent, s, position, material, uv, background == GUIBackground.QuadWithCollider);
 		label.myRenderer.enabled = background != GUIBackground.None;
+		// A padding that would leave no room for the text is not applied.
+		if (padding * 2f >= Mathf.Min(s.x, s.y)) padding = 0;
 		label.text = NewText(label.transform, new Vector3(s.x - padding * 2f, s.y - padding * 2f, 1f), position, textMaterial, text);
 		labelsCC.Add(label);
 		return labelsCC.Count - 1;
