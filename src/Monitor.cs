@@ -457,6 +457,8 @@ public class Monitor : MonoBehaviour {
 	/// </summary>
 	void StopMonitor() {
 		Destroy(gui.gameObject);
+		// A dialog open at this point goes with the GUI.
+		dialogContainer = -1;
 		CancelInvoke("UpdateBatteryLamps");
 		videoManager.StopVideo();
 		audioManager.StopAudio();
@@ -517,15 +519,15 @@ public class Monitor : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// This runs on the client. A newer server only gives a warning, while an older one aborts.
-	/// CompareClientVersion mirrors it on the server, so the older side always aborts and the newer
-	/// side warns.
+	/// This runs on the client. A newer server aborts this older client, while an older one only
+	/// gives a warning. CompareClientVersion mirrors it on the server, so the older side always
+	/// aborts and the newer side warns.
 	/// </summary>
 	public void CompareServerVersion (int versionOfServer) {
 		if (versionOfServer > Game.VERSION) {
-			game.WarningDueToVersion();
-		} else if (versionOfServer < Game.VERSION) {
 			game.AbortDueToVersion();
+		} else if (versionOfServer < Game.VERSION) {
+			game.WarningDueToVersion();
 		}
 	}
 	

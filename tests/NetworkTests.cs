@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+
+public class NetworkTests
+{
+	/// <summary>Runs a host process with its settings and typed commands; returns what it printed.</summary>
+	static Task<string> Host(Dictionary<string, string> settings, params string[] commands)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll"))
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
+		};
+		foreach (KeyValuePair<string, string> s in settings) start.Environment[s.Key] = s.Value;
+		Process p = Process.Start(start);
+		p.StandardInput.Write(string.Join("\n", commands) + "\n");
+		p.StandardInput.Close();
+		return p.StandardOutput.ReadToEndAsync();
+	}
+
+	static string Line(string show, string what)
+	{
+		return Array.Find(show.Split('\n'), l => l.Contains(what)) ?? "";
+	}
+
+	[Fact]
+	public void BabyUnitAndParentUnitConnectAndCarrySoundPictureAndBattery()
+	{
+		int port = new System.Random().Next(30000, 60000);
+		string prefs = "ServerPort=" + port + "\nBroadcastPort=" + (port + 1) + "\nScreenSaverTime=4\n";
+		string babyPrefs = Path.GetTempFileName(), parentPrefs = Path.GetTempFileName(), speaker = Path.GetTempFileName();
+		File.WriteAllText(babyPrefs, prefs);
+		File.WriteAllText(parentPrefs, prefs);
+		Task<string> baby = Host(new Dictionary<string, string> { { "MONITOR_PREFS", babyPrefs }, { "MONITOR_BATTERY", "0.5" },
+			{ "MONITOR_MIC_WAV", Media.Wav((440, 3), (0, 8), (440, 3)) }, { "MONITOR_CAMERA_IMAGE", Media.Picture(640, 480) } },
+			"wait 2.5", "tap 280 264", "wait 2", "show", "wait 7.5", "show", "wait 5", "show");
+		System.Threading.Thread.Sleep(500);
+		string parent = Host(new Dictionary<string, string> { { "MONITOR_PREFS", parentPrefs }, { "MONITOR_SPEAKER_WAV", speaker } },
+			"wait 2.5", "tap 520 264", "wait 3", "show", "wait 13").Result;
+		string[] babyShows = baby.Result.Split("--- show");
+
+		Assert.Contains("lamp Green", Line(babyShows[1], "Lamp Connection"));
+		Assert.Contains("lamp Green", Line(parent, "Lamp Connection"));
+		Assert.Contains("text \"50%\"", Line(parent, "Battery Percentage"));
+		Assert.Contains("texture 320x240 mean 1", Line(parent, "VideoPreviewAnchor/VideoPreview"));
+		Assert.Contains("mirrored", Line(parent, "VideoPreviewAnchor/VideoPreview"));
+		Assert.Contains("GUI_UV_ACTIVITY_ZZZSLEEP", babyShows[2]);
+		Assert.DoesNotContain("GUI_UV_ACTIVITY_ZZZSLEEP", babyShows[3]);
+
+		List<double> loud = new List<double>();
+		for (double t = 0; t < 20; t += 0.5) if (Media.Frequency(speaker, t, t + 0.5) > 0) loud.Add(t);
+		Assert.True(loud.Count > 4 && loud[loud.Count - 1] - loud[0] > 9, string.Join(" ", loud));
+		Assert.Contains(loud, t => loud.Contains(t - 0.5) && loud.Contains(t + 0.5) && Math.Abs(Media.Frequency(speaker, t, t + 0.5) - 440) < 10);
+		Assert.Contains(loud, t => !loud.Contains(t - 0.5) && !loud.Contains(t - 1) && !loud.Contains(t - 1.5) && t > loud[0]);
+	}
+
+	[Fact]
+	public void TheOlderEndAbortsWithTheVersionDialogAndTheNewerWarns()
+	{
+		Harness h = new Harness().ToMenu();
+		h.Tap("GUI_UV_CLIENT_BUTTON");
+		h.Monitor.CompareServerVersion(Game.VERSION - 1);
+		h.Run(0.1f);
+		Assert.Contains("The other unit runs an older version", Harness.Show());
+		h.Monitor.CompareServerVersion(Game.VERSION + 1);
+		h.Run(0.1f);
+		Assert.Equal(Game.Mode.Menu, h.Game.mode);
+		Assert.Contains("This unit runs an older version", Harness.Show());
+
+		h.TapDim().Tap("GUI_UV_SERVER_BUTTON");
+		h.Monitor.CompareClientVersion(Game.VERSION);
+		h.Monitor.CompareClientVersion(Game.VERSION - 1);
+		h.Run(0.1f);
+		Assert.Contains("The other unit runs an older version", Harness.Show());
+		h.Monitor.CompareClientVersion(Game.VERSION + 1);
+		h.Run(0.1f);
+		Assert.Equal(Game.Mode.Menu, h.Game.mode);
+	}
+}
