@@ -228,7 +228,6 @@ namespace UnityEngine
 
 	public class TextAsset : Object
 	{
-		public byte[] bytes = new byte[0];
 	}
 
 	public enum TextureFormat { RGB24, RGBA32, ARGB32 }

@@ -86,7 +86,6 @@ namespace UnityEngine
 		public static bool isServer { get { return peer == Peer.Server; } }
 		public static bool isClient { get { return peer == Peer.Client; } }
 		public static NetworkPlayer player { get { return self; } }
-		public static NetworkPlayer[] connections { get { lock (clients) return clients.Select(c => c.player).ToArray(); } }
 
 		/// <summary>The host registers the prefabs that Network.Instantiate may name.</summary>
 		public static void RegisterPrefab(GameObject prefab) { prefabs[prefab.name] = prefab; }

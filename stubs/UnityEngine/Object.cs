@@ -25,10 +25,7 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			if (original is GameObject) return EngineLoop.Clone((GameObject)original, null, null);
-			Component c = (Component)original;
-			GameObject go = EngineLoop.Clone(c.gameObject, null, null);
-			return go.components[c.gameObject.components.IndexOf(c)];
+			return EngineLoop.Clone((GameObject)original, null, null);
 		}
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
@@ -57,8 +54,6 @@ namespace UnityEngine
 		internal bool isPrefab;
 		internal bool dontDestroyOnLoad;
 		public Transform transform;
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name)
 		{
@@ -190,7 +185,6 @@ namespace UnityEngine
 		}
 
 		public Transform root { get { return parentValue == null ? this : parentValue.root; } }
-		public int childCount { get { return children.Count; } }
 
 		public Vector3 position
 		{
@@ -278,8 +272,6 @@ namespace UnityEngine
 		}
 
 		public void CancelInvoke(string method) { invocations.RemoveAll(i => i.method == method); }
-		public void CancelInvoke() { invocations.Clear(); }
-		public bool IsInvoking(string method) { return invocations.Any(i => i.method == method); }
 	}
 
 	/// <summary>
@@ -295,8 +287,6 @@ namespace UnityEngine
 		public static Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
 		/// <summary>The host builds scene N here (Application.LoadLevel).</summary>
 		public static Action<int> sceneBuilder;
-		/// <summary>Run each frame before the scripts' Update (devices, network, input).</summary>
-		public static List<Action> earlyUpdate = new List<Action>();
 		public static int frameCount;
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		static int pendingLevel = -1;
@@ -332,7 +322,7 @@ namespace UnityEngine
 				DisableTree(go);
 				foreach (GameObject g in Tree(go)) g.destroyed = true;
 			}
-			objects.Clear(); destroyQueue.Clear(); earlyUpdate.Clear(); pendingLevel = -1; loading = false;
+			objects.Clear(); destroyQueue.Clear(); pendingLevel = -1; loading = false;
 			Time.time = 0; Time.deltaTime = 0; frameCount = 0;
 		}
 
@@ -341,7 +331,6 @@ namespace UnityEngine
 			Time.deltaTime = deltaTime;
 			Time.time += deltaTime;
 			frameCount++;
-			foreach (Action a in earlyUpdate.ToArray()) Guard(a);
 			Network.Poll();
 			Microphone.Advance();
 			Speaker.Advance(deltaTime);
