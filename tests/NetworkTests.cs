@@ -36,11 +36,11 @@ public class NetworkTests
 		File.WriteAllText(babyPrefs, prefs);
 		File.WriteAllText(parentPrefs, prefs);
 		Task<string> baby = Host(new Dictionary<string, string> { { "MONITOR_PREFS", babyPrefs }, { "MONITOR_BATTERY", "0.5" },
-			{ "MONITOR_MIC_WAV", Media.Wav((440, 3), (0, 8), (440, 3)) }, { "MONITOR_CAMERA_IMAGE", Media.Picture(640, 480) } },
-			"wait 2.5", "tap 280 264", "wait 2", "show", "wait 7.5", "show", "wait 5", "show");
+			{ "MONITOR_MIC_WAV", Media.Wav((440, 5), (0, 8), (440, 3)) }, { "MONITOR_CAMERA_IMAGE", Media.Picture(640, 480) } },
+			"wait 2.5", "tap 280 264", "wait 12", "show", "wait 4", "show");
 		System.Threading.Thread.Sleep(500);
 		string parent = Host(new Dictionary<string, string> { { "MONITOR_PREFS", parentPrefs }, { "MONITOR_SPEAKER_WAV", speaker } },
-			"wait 2.5", "tap 520 264", "wait 3", "show", "wait 13").Result;
+			"wait 2.5", "tap 520 264", "wait 5", "show", "wait 14").Result;
 		string[] babyShows = baby.Result.Split("--- show");
 
 		Assert.Contains("lamp Green", Line(babyShows[1], "Lamp Connection"));
@@ -48,11 +48,11 @@ public class NetworkTests
 		Assert.Contains("text \"50%\"", Line(parent, "Battery Percentage"));
 		Assert.Contains("texture 320x240 mean 1", Line(parent, "VideoPreviewAnchor/VideoPreview"));
 		Assert.Contains("mirrored", Line(parent, "VideoPreviewAnchor/VideoPreview"));
-		Assert.Contains("GUI_UV_ACTIVITY_ZZZSLEEP", babyShows[2]);
-		Assert.DoesNotContain("GUI_UV_ACTIVITY_ZZZSLEEP", babyShows[3]);
+		Assert.Contains("GUI_UV_ACTIVITY_ZZZSLEEP", babyShows[1]);
+		Assert.DoesNotContain("GUI_UV_ACTIVITY_ZZZSLEEP", babyShows[2]);
 
 		List<double> loud = new List<double>();
-		for (double t = 0; t < 20; t += 0.5) if (Media.Frequency(speaker, t, t + 0.5) > 0) loud.Add(t);
+		for (double t = 0; t < 22; t += 0.5) if (Media.Frequency(speaker, t, t + 0.5) > 0) loud.Add(t);
 		Assert.True(loud.Count > 4 && loud[loud.Count - 1] - loud[0] > 9, string.Join(" ", loud));
 		Assert.Contains(loud, t => loud.Contains(t - 0.5) && loud.Contains(t + 0.5) && Math.Abs(Media.Frequency(speaker, t, t + 0.5) - 440) < 10);
 		Assert.Contains(loud, t => !loud.Contains(t - 0.5) && !loud.Contains(t - 1) && !loud.Contains(t - 1.5) && t > loud[0]);
