@@ -25,7 +25,6 @@ public class LANBroadcastService : MonoBehaviour
 	private UdpClient udp;
 	private bool isSearching;
 	private delJoinServer joinServer;
-	private delStartServer startServer;
 
 	public void Initialize(Game g)
 	{
@@ -36,7 +35,6 @@ public class LANBroadcastService : MonoBehaviour
 	{
 		StopBroadCasting();
 		joinServer = join;
-		startServer = start;
 		udp = new UdpClient();
 		udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 		udp.Client.Bind(new IPEndPoint(IPAddress.Any, game.state.GetPreferenceBroadcastPort()));

@@ -54,7 +54,6 @@ public class MyGUI : MonoBehaviour
 	public static float ELEMENT_Z = 0.1f;
 	public static int CLICK_SOUND = 4;
 
-	private int language;
 	private PlaySoundDelegate playSound;
 	internal GameInput gameInput;
 	private Vector3 size;
@@ -64,7 +63,6 @@ public class MyGUI : MonoBehaviour
 
 	public void Initialize(int lang, PlaySoundDelegate p, GameInput g)
 	{
-		language = lang;
 		playSound = p;
 		gameInput = g;
 		gameInput.gui = this;
@@ -207,7 +205,6 @@ public class MyGUI : MonoBehaviour
 		{
 			c.background.GetComponent<MyGUIElement>().onTouchInfo = c.BeginScroll;
 		}
-		c.scrollFinger = -1;
 		float blend = s.y * 0.05f;
 		NewQuad("Blend Top", c.transform, new Vector3(s.x, blend, 1), new Vector3(center.x, top.y - blend / 2f, center.z - ELEMENT_Z * 2f), materialTop, uvTop, false);
 		NewQuad("Blend Bottom", c.transform, new Vector3(s.x, blend, 1), new Vector3(center.x, top.y - s.y + blend / 2f, center.z - ELEMENT_Z * 2f), materialBottom, uvBottom, false);
@@ -477,7 +474,7 @@ public class Container : MonoBehaviour
 {
 	public GameObject background;
 	public Transform content;
-	public int scrollFinger;
+	public int scrollFinger = -1;
 
 	private MyGUI gui;
 	private Vector3 size;
