@@ -264,9 +264,7 @@ namespace UnityEngine
 		{
 			NetworkMessageInfo info = new NetworkMessageInfo { sender = self, networkView = view.viewID, timestamp = Time.time };
 			if (mode == RPCMode.All || (mode == RPCMode.Server && peer == Peer.Server)) Invoke(view, name, args, info);
-			if (mode == RPCMode.Server && peer != Peer.Server)
-				SendToPeers(BuildCall(view.viewID.id, name, mode, self, args), null);
-			else if (mode != RPCMode.Server)
+			if (mode != RPCMode.Server || peer != Peer.Server)
 				SendToPeers(BuildCall(view.viewID.id, name, mode, self, args), null);
 		}
 
