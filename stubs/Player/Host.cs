@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Globalization;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -56,9 +55,9 @@ public class Host
 	public void Frame(float deltaTime, string command)
 	{
 		List<Touch> touches = new List<Touch>();
-		foreach (int f in liftNextFrame) { touches.Add(new Touch { fingerId = f, position = held[f], phase = TouchPhase.Ended }); held.Remove(f); }
+		HashSet<int> changed = new HashSet<int>();
+		foreach (int f in liftNextFrame) Lift(touches, changed, f);
 		liftNextFrame.Clear();
-		HashSet<int> changed = new HashSet<int>(touches.Select(t => t.fingerId));
 		Input.inputString = "";
 		string[] w = (command ?? "").Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		string verb = w.Length > 0 ? w[0] : "";
@@ -69,10 +68,7 @@ public class Host
 				case "tap": Touch(touches, changed, 0, w[1], w[2], TouchPhase.Began); liftNextFrame.Add(0); break;
 				case "down": Touch(touches, changed, int.Parse(w[1]), w[2], w[3], TouchPhase.Began); break;
 				case "move": Touch(touches, changed, int.Parse(w[1]), w[2], w[3], TouchPhase.Moved); break;
-				case "up":
-					int finger = int.Parse(w[1]);
-					if (held.ContainsKey(finger)) { touches.Add(new Touch { fingerId = finger, position = held[finger], phase = TouchPhase.Ended }); changed.Add(finger); held.Remove(finger); }
-					break;
+				case "up": Lift(touches, changed, int.Parse(w[1])); break;
 				case "type": Input.inputString = command.Trim().Substring(4).TrimStart() + "\n"; break;
 				case "skip": deltaTime = Number(w[1]); break;
 				case "show": break;
@@ -99,6 +95,15 @@ public class Host
 		touches.RemoveAll(t => t.fingerId == finger);
 		touches.Add(new Touch { fingerId = finger, position = p, phase = phase });
 		changed.Add(finger);
+	}
+
+	/// <summary>A held finger lifts where it is.</summary>
+	void Lift(List<Touch> touches, HashSet<int> changed, int finger)
+	{
+		if (!held.ContainsKey(finger)) return;
+		touches.Add(new Touch { fingerId = finger, position = held[finger], phase = TouchPhase.Ended });
+		changed.Add(finger);
+		held.Remove(finger);
 	}
 
 	static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }

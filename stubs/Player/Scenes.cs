@@ -137,9 +137,7 @@ public static class Scenes
 		volume.AddComponent<AudioVolume>().knobPrefab = knobPrefab;
 		Quad("VolumeBackground", volume.transform, 0, -0.29f, -1, 0.9f, 0.06f);
 
-		new GameObject("VideoManager").transform.parent = m;
-		m.Find("VideoManager").gameObject.AddComponent<VideoManager>();
-
+		Empty("VideoManager", m, 0, 0, 0).AddComponent<VideoManager>();
 	}
 
 	static GameObject Prefab(string name)

@@ -149,17 +149,23 @@ namespace UnityEngine
 					clients.Add(c);
 				}
 				inbox.Enqueue(() => { if (current == session) EngineLoop.Broadcast("OnPlayerConnected", c.player); });
-				while (true)
-				{
-					BinaryReader frame = Frame(reader);
-					inbox.Enqueue(() => { if (current == session) Receive(frame, c); });
-				}
+				ReadFrames(reader, c, current);
 			}
 			catch (Exception) { }
 			bool known;
 			lock (clients) known = clients.Remove(c);
 			tcp.Close();
 			if (known) inbox.Enqueue(() => { if (current == session) EngineLoop.Broadcast("OnPlayerDisconnected", c.player); });
+		}
+
+		/// <summary>Queues every frame from the peer for the main thread until the connection ends.</summary>
+		static void ReadFrames(BinaryReader reader, Connection c, int current)
+		{
+			while (true)
+			{
+				BinaryReader frame = Frame(reader);
+				inbox.Enqueue(() => { if (current == session) Receive(frame, c); });
+			}
 		}
 
 		public static NetworkConnectionError Connect(string ip, int port, string password)
@@ -198,11 +204,7 @@ namespace UnityEngine
 					server = c; self = me; peer = Peer.Client;
 					EngineLoop.Broadcast("OnConnectedToServer");
 				});
-				while (true)
-				{
-					BinaryReader frame = Frame(reader);
-					inbox.Enqueue(() => { if (current == session) Receive(frame, c); });
-				}
+				ReadFrames(reader, c, current);
 			}
 			catch (Exception) { }
 			tcp.Close();
