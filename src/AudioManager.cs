@@ -221,8 +221,10 @@ public class AudioManager : MonoBehaviour
 
     private void InitializeRecording()
     {
-        // The stored preference indexes Microphone.devices. An index outside the list throws.
-        defaultDevice = Microphone.devices[state.GetPreferenceMicrophoneDevice()];
+        // The stored preference indexes Microphone.devices. An index outside the list, as with no
+        // microphone or a removed one, takes the default device (null).
+        int device = state.GetPreferenceMicrophoneDevice();
+        defaultDevice = device < Microphone.devices.Length ? Microphone.devices[device] : null;
         sampleFrame = new float[OPUS_FRAME_SIZE];
         opusByteFrame = new byte[OPUS_MAX_BYTE_FRAME_SIZE];
 
@@ -391,8 +393,7 @@ public class AudioManager : MonoBehaviour
 
     public void CheckForOpenTalkToBabyConnection(string ipAddress)
     {
-        // An empty address always passes the ownership check in StopServerTalkToBaby.
-        if (ipAddressOfClientInTalkToBaby == ipAddress) StopServerTalkToBaby(String.Empty);
+        if (ipAddressOfClientInTalkToBaby == ipAddress) StopServerTalkToBaby(ipAddress);
     }
 
     private void BufferRecording()

@@ -184,9 +184,10 @@ public class Net : MonoBehaviour {
 	{
 		if (Network.isClient) {
 			connectedClients--;
-			// Destroys the sync object before reconnecting; a new one arrives through network
-			// instantiation on the next join.
-			Destroy (netSync.gameObject);
+			// Destroys the sync object, if one arrived, before reconnecting; a new one arrives
+			// through network instantiation on the next join.
+			if (netSync != null)
+				Destroy (netSync.gameObject);
 			netSync = null;
 			lanBroadcastService.StopBroadCasting	();
 

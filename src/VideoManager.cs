@@ -377,7 +377,9 @@ public class VideoManager : MonoBehaviour
 			
 			// The requested 320x240 at 15 fps is a request; actual size is read back in
 			// DetermineDimension.
-			webCamTexture = new WebCamTexture (WebCamTexture.devices [state.GetPreferenceCameraDevice ()].name, WEB_CAM_WIDTH, WEB_CAM_HEIGHT, FPS);
+			// An index past the camera list, as after a camera was removed, takes the first camera (null).
+			int device = state.GetPreferenceCameraDevice ();
+			webCamTexture = new WebCamTexture (device < WebCamTexture.devices.Length ? WebCamTexture.devices [device].name : null, WEB_CAM_WIDTH, WEB_CAM_HEIGHT, FPS);
 			webCamTexture.Play ();
 			
 			DetermineDimension	();
@@ -408,6 +410,8 @@ public class VideoManager : MonoBehaviour
 	
 	private void ResetPlayback ()
 	{
+		// The texture of the old dimension goes; InitializePlayback makes the next one.
+		Destroy (videoPlaybackTexture);
 	}
 	
 	private void InitializePlayback ()
@@ -481,6 +485,8 @@ public class VideoManager : MonoBehaviour
 	{
 		if (monitor.mode == Monitor.Modes.Server) {
 			Marshal.FreeHGlobal	(unmanagedPointer);
+			// A later start without a camera allocates nothing, so the freed block is not freed again.
+			unmanagedPointer = System.IntPtr.Zero;
 		}
 	}
 	

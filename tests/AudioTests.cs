@@ -26,6 +26,9 @@ public class AudioTests
 	{
 		string wav = System.IO.Path.GetTempFileName();
 		Harness h = Unit("GUI_UV_CLIENT_BUTTON", new Dictionary<string, string> { { "MONITOR_SPEAKER_WAV", wav } });
+		// A stored microphone past the device list, as after one was removed, leaves playback working.
+		h.State.SetPreferenceMicrophoneDevice(1);
+		h.Tap("GUI_UV_HOME_BUTTON").Tap("GUI_UV_CLIENT_BUTTON").TapDim();
 		byte[][] tone = Media.OpusTone(9);
 		Feed(h, tone[0..7], "127.0.0.1");
 		Assert.False(Speaker.isPlaying);
@@ -80,6 +83,7 @@ public class AudioTests
 		Assert.True(Speaker.isPlaying);
 
 		h.Monitor.CheckForOpenTalkToBabyConnection("10.0.0.1");
+		Assert.False(Speaker.isPlaying);
 		h.Monitor.ReceiveStartServerTalkToBaby("10.0.0.2");
 		Feed(h, tone, "10.0.0.2");
 		h.Run(0.05f);

@@ -31,6 +31,10 @@ public class IntroTests
 		h.Run(0.1f, "skip 10");
 		Assert.Equal(Game.Mode.Menu, h.Game.mode);
 		Assert.Contains("The 10-minute trial is over", Harness.Show());
+
+		// The trial dialog was still open when the baby unit stopped; the next start shows its own.
+		h.TapDim().Tap("GUI_UV_CLIENT_BUTTON");
+		Assert.Contains("Searching for the baby unit", Harness.Show());
 	}
 
 	[Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
@@ -56,6 +58,35 @@ public class NetworkTests
 		Assert.True(loud.Count > 4 && loud[loud.Count - 1] - loud[0] > 9, string.Join(" ", loud));
 		Assert.Contains(loud, t => loud.Contains(t - 0.5) && loud.Contains(t + 0.5) && Math.Abs(Media.Frequency(speaker, t, t + 0.5) - 440) < 10);
 		Assert.Contains(loud, t => !loud.Contains(t - 0.5) && !loud.Contains(t - 1) && !loud.Contains(t - 1.5) && t > loud[0]);
+	}
+
+	[Fact]
+	public void AParentWhoseBabyUnitDropsBeforeTheSyncObjectSearchesAgain()
+	{
+		TcpListener babyUnit = new TcpListener(IPAddress.Loopback, 0);
+		babyUnit.Start();
+		Harness h = new Harness().ToMenu();
+		h.State.SetPreferenceServerPort(((IPEndPoint)babyUnit.LocalEndpoint).Port);
+		h.Tap("GUI_UV_CLIENT_BUTTON");
+		GameObject.Find("/Net").GetComponent<Net>().ServerIPFOund("127.0.0.1");
+		using (TcpClient parent = babyUnit.AcceptTcpClient())
+		{
+			BinaryReader reader = new BinaryReader(parent.GetStream());
+			reader.ReadBytes(reader.ReadInt32());
+			// The network stand-in's welcome frame: its type, then the parent's player id and address.
+			MemoryStream welcome = new MemoryStream();
+			BinaryWriter frame = new BinaryWriter(welcome);
+			frame.Write((byte)2); frame.Write(1); frame.Write("127.0.0.1");
+			BinaryWriter writer = new BinaryWriter(parent.GetStream());
+			writer.Write((int)welcome.Length); writer.Write(welcome.ToArray());
+			System.Threading.Thread.Sleep(300);
+			h.Run(0.1f);
+			Assert.Contains("lamp Green", Line(Harness.Show(), "Lamp Connection"));
+		}
+		System.Threading.Thread.Sleep(300);
+		h.Run(0.1f);
+		babyUnit.Stop();
+		Assert.Contains("lamp Yellow", Line(Harness.Show(), "Lamp Connection"));
 	}
 
 	[Fact]

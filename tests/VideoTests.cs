@@ -17,7 +17,10 @@ public class VideoTests
 	public void FramesWiderThan480AreHalvedAndNoCameraShowsItsSymbol()
 	{
 		Assert.Equal(new Vector3(320, 240, 0), BabyUnit(new Dictionary<string, string> { { "MONITOR_CAMERA_IMAGE", Media.Picture(640, 480) } }).Monitor.GetVideoDimension());
-		Assert.Equal(new Vector3(320, 240, 0), BabyUnit(new Dictionary<string, string> { { "MONITOR_CAMERA_IMAGE", Media.Picture(320, 240) } }).Monitor.GetVideoDimension());
+		// The stored camera is past the device list, as after one was removed.
+		string staleCamera = System.IO.Path.GetTempFileName();
+		System.IO.File.WriteAllText(staleCamera, "CameraDevice=1\n");
+		Assert.Equal(new Vector3(320, 240, 0), BabyUnit(new Dictionary<string, string> { { "MONITOR_CAMERA_IMAGE", Media.Picture(320, 240) } }, staleCamera).Monitor.GetVideoDimension());
 		Harness none = BabyUnit(new Dictionary<string, string>());
 		Assert.Equal(VideoManager.VIDEO_DIMENSION_NO_CAMERA, none.Monitor.GetVideoDimension());
 		Assert.Contains("Symbol No Camera", Harness.Show());
