@@ -187,9 +187,13 @@ public class Preferences : MonoBehaviour {
 	
 	//update server port, must differ from broadcast port
 	public void UpdateServerPort(string t){
-		// Convert.ToInt32 throws on text that is not a number or does not fit in an int, so such
-		// input never reaches the port check.
-		int port = System.Convert.ToInt32(t);
+		// Text that is not a port number (1 to 65535) changes nothing, and the field shows the stored
+		// port again.
+		int port;
+		if(!int.TryParse(t, out port) || port < 1 || port > 65535){
+			gui.textInputs[textInputServerPort].UpdateTextInput(state.GetPreferenceServerPort().ToString());
+			return;
+		}
 		// The server and broadcast ports are kept distinct; on a clash the field is reset to the
 		// stored value and a warning is shown.
 		if(port != state.GetPreferenceBroadcastPort()){
@@ -204,7 +208,11 @@ public class Preferences : MonoBehaviour {
 	//update broadcast port, must differ from server port
 	public void UpdateBroadcastPort(string t){
 		// Same parse rule and same clash rule as UpdateServerPort, checked from the other side.
-		int port = System.Convert.ToInt32(t);
+		int port;
+		if(!int.TryParse(t, out port) || port < 1 || port > 65535){
+			gui.textInputs[textInputBroadcastPort].UpdateTextInput(state.GetPreferenceBroadcastPort().ToString());
+			return;
+		}
 		if(port != state.GetPreferenceServerPort()){
 			state.SetPreferenceBroadcastPort(port);
 		} else {

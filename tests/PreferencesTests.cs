@@ -20,7 +20,7 @@ public class PreferencesTests
 
 		h.Tap("text \"25001\"").Run(0.1f, "type port");
 		Assert.Equal(25001, h.State.GetPreferenceBroadcastPort());
-		Assert.Contains("FormatException", h.output.ToString());
+		Assert.Contains("text \"25001\"", Harness.Show());
 	}
 
 	[Fact]
