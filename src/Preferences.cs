@@ -86,14 +86,14 @@ public class Preferences : MonoBehaviour {
 		
 		//microphone device
 		gui.AddLabel(state.GetDialog(17), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 9, 7, Game.GUI_UV_LABEL);
-		DropdownDelegate dropdownMicrophone = new DropdownDelegate(SelectDropdown1);
-		gui.AddDropdown(microphoneDevices, GetDefaultMicrophoneDevice(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownMicrophone, OpenDropdown1, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
+		DropdownDelegate dropdownMicrophone = new DropdownDelegate(SelectMicrophoneDevice);
+		gui.AddDropdown(microphoneDevices, GetDefaultMicrophoneDevice(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownMicrophone, OpenMicrophoneDeviceDropdown, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
 		
 		//camera device
 		if(state.GetPreferenceCameraDevice() != -1){
 			gui.AddLabel(state.GetDialog(18), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 9, 7, Game.GUI_UV_LABEL);
-			DropdownDelegate dropdownCamera = new DropdownDelegate(SelectDropdown2);
-			gui.AddDropdown(cameraDevices, GetDefaultCameraDevice(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownCamera, OpenDropdown2, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
+			DropdownDelegate dropdownCamera = new DropdownDelegate(SelectCameraDevice);
+			gui.AddDropdown(cameraDevices, GetDefaultCameraDevice(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownCamera, OpenCameraDeviceDropdown, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
 		}
 		
 		//server port
@@ -108,28 +108,28 @@ public class Preferences : MonoBehaviour {
 		
 		//transmit times
 		gui.AddLabel(state.GetDialog(21), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 9, 7, Game.GUI_UV_LABEL);
-		DropdownDelegate dropdownTransmitTimes = new DropdownDelegate(SelectDropdown3);
-		gui.AddDropdown(transmitTimes, GetDefaultTransmitTime(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownTransmitTimes, OpenDropdown3, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
+		DropdownDelegate dropdownTransmitTimes = new DropdownDelegate(SelectTransmitTime);
+		gui.AddDropdown(transmitTimes, GetDefaultTransmitTime(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownTransmitTimes, OpenTransmitTimeDropdown, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
 		
 		//images per second
 		gui.AddLabel(state.GetDialog(22), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 9, 7, Game.GUI_UV_LABEL);
-		DropdownDelegate dropdownImagesPerSecond = new DropdownDelegate(SelectDropdown4);
-		gui.AddDropdown(imagesPerSecond, GetDefaultImagesPerSecond(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownImagesPerSecond, OpenDropdown4, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
+		DropdownDelegate dropdownImagesPerSecond = new DropdownDelegate(SelectImagesPerSecond);
+		gui.AddDropdown(imagesPerSecond, GetDefaultImagesPerSecond(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownImagesPerSecond, OpenImagesPerSecondDropdown, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
 		
 		//start stop sound
 		gui.AddLabel(state.GetDialog(43), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 9, 7, Game.GUI_UV_LABEL);
-		DropdownDelegate dropdownStartStopSound = new DropdownDelegate(SelectDropdown5);
-		gui.AddDropdown(startStopSound, GetDefaultStartStopSound(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownStartStopSound, OpenDropdown5, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
+		DropdownDelegate dropdownStartStopSound = new DropdownDelegate(SelectStartStopSound);
+		gui.AddDropdown(startStopSound, GetDefaultStartStopSound(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownStartStopSound, OpenStartStopSoundDropdown, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
 		
 		//screen saver times
 		gui.AddLabel(state.GetDialog(53), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 9, 7, Game.GUI_UV_LABEL);
-		DropdownDelegate dropdownScreenSaverTimes = new DropdownDelegate(SelectDropdown7);
-		gui.AddDropdown(screenSaverTimes, GetDefaultScreenSaverTime(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownScreenSaverTimes, OpenDropdown7, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
+		DropdownDelegate dropdownScreenSaverTimes = new DropdownDelegate(SelectScreenSaverTime);
+		gui.AddDropdown(screenSaverTimes, GetDefaultScreenSaverTime(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownScreenSaverTimes, OpenScreenSaverTimeDropdown, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
 		
 		//camera mirrored
 		gui.AddLabel(state.GetDialog(52), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 9, 7, Game.GUI_UV_LABEL);
-		DropdownDelegate dropdownCameraMirrored = new DropdownDelegate(SelectDropdown6);
-		gui.AddDropdown(cameraMirrored, GetDefaultCameraMirrored(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownCameraMirrored, OpenDropdown6, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
+		DropdownDelegate dropdownCameraMirrored = new DropdownDelegate(SelectCameraMirrored);
+		gui.AddDropdown(cameraMirrored, GetDefaultCameraMirrored(), containerPreferences, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 7, Game.GUI_UV_FIELD, dropdownCameraMirrored, OpenCameraMirroredDropdown, Game.GUI_UV_DROPDOWN_OPEN, 1, 9);
 		
 	}
 	
@@ -151,37 +151,37 @@ public class Preferences : MonoBehaviour {
 	}
 	
 	//change microphone drop down values
-	public void SelectDropdown1(int id){
+	public void SelectMicrophoneDevice(int id){
 		state.SetPreferenceMicrophoneDevice(id);
 	}
 	
 	//change camera drop down values
-	public void SelectDropdown2(int id){
+	public void SelectCameraDevice(int id){
 		state.SetPreferenceCameraDevice(id);
 	}
 	
 	//change transmit time drop down values
-	public void SelectDropdown3(int id){
+	public void SelectTransmitTime(int id){
 		state.SetPreferenceTransmitTime(id);
 	}
 	
 	//change images per second drop down values
-	public void SelectDropdown4(int id){
+	public void SelectImagesPerSecond(int id){
 		state.SetPreferenceImagesPerSecond(id);
 	}
 	
 	//change start stop sound drop down values
-	public void SelectDropdown5(int id){
+	public void SelectStartStopSound(int id){
 		state.SetPreferenceStartStopSound(id);
 	}
 	
 	//change screen saver time drop down values
-	public void SelectDropdown7(int id){
+	public void SelectScreenSaverTime(int id){
 		state.SetPreferenceScreenSaverTime(id);
 	}
 	
 	//change camera mirrored drop down values
-	public void SelectDropdown6(int id){
+	public void SelectCameraMirrored(int id){
 		state.SetPreferenceCameraMirrored(id);
 	}
 	
@@ -222,7 +222,7 @@ public class Preferences : MonoBehaviour {
 	}
 	
 	//open microphone drop down
-	public int OpenDropdown1(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
+	public int OpenMicrophoneDeviceDropdown(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
 		gui.AddLabel(state.GetDialog(17), containerID, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 9, 7, Game.GUI_UV_RADIO_BOX_HEADER);
 		for(int i = 0; i < microphoneDevices.Length; i++){
 			gui.AddRadio(microphoneDevices[i], containerID, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 9, 7, Game.GUI_UV_RADIO_BOX_VALUE, dropdownSelect, i, Game.GUI_UV_RADIO_BUTTON_ON, Game.GUI_UV_RADIO_BUTTON_OFF, rB, 1);
@@ -240,17 +240,17 @@ public class Preferences : MonoBehaviour {
 	/// With no devices, any stored value of 0 or more is reset to 0 even though the list is empty.
 	/// </summary>
 	private int GetDefaultMicrophoneDevice(){
-		int state = this.state.GetPreferenceMicrophoneDevice();
-		if(state > microphoneDevices.Length-1){
-			state = 0;
-			this.state.SetPreferenceMicrophoneDevice(state);
+		int index = state.GetPreferenceMicrophoneDevice();
+		if(index > microphoneDevices.Length-1){
+			index = 0;
+			state.SetPreferenceMicrophoneDevice(index);
 		}
-		return state;
+		return index;
 		
 	}
 	
 	//open camera drop down
-	public int OpenDropdown2(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
+	public int OpenCameraDeviceDropdown(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
 		gui.AddLabel(state.GetDialog(18), containerID, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 9, 7, Game.GUI_UV_RADIO_BOX_HEADER);
 		for(int i = 0; i < cameraDevices.Length; i++){
 			gui.AddRadio(cameraDevices[i], containerID, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 9, 7, Game.GUI_UV_RADIO_BOX_VALUE, dropdownSelect, i, Game.GUI_UV_RADIO_BUTTON_ON, Game.GUI_UV_RADIO_BUTTON_OFF, rB, 1);
@@ -264,18 +264,18 @@ public class Preferences : MonoBehaviour {
 	/// Same upper-bound clamp as the microphone, so a stored -1 is returned unchanged.
 	/// </summary>
 	private int GetDefaultCameraDevice(){
-		int state = this.state.GetPreferenceCameraDevice();
-		if(state > cameraDevices.Length-1){
-			state = 0;
-			this.state.SetPreferenceCameraDevice(state);
+		int index = state.GetPreferenceCameraDevice();
+		if(index > cameraDevices.Length-1){
+			index = 0;
+			state.SetPreferenceCameraDevice(index);
 		}
-		return state;
+		return index;
 		
 	}
 	
 	
 	//open transmit time drop down
-	public int OpenDropdown3(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
+	public int OpenTransmitTimeDropdown(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
 		gui.AddLabel(state.GetDialog(21), containerID, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 9, 7, Game.GUI_UV_RADIO_BOX_HEADER);
 		for(int i = 0; i < transmitTimes.Length; i++){
 			gui.AddRadio(transmitTimes[i], containerID, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 9, 7, Game.GUI_UV_RADIO_BOX_VALUE, dropdownSelect, i, Game.GUI_UV_RADIO_BUTTON_ON, Game.GUI_UV_RADIO_BUTTON_OFF, rB, 1);
@@ -286,17 +286,17 @@ public class Preferences : MonoBehaviour {
 	}
 	
 	private int GetDefaultImagesPerSecond(){
-		int state = this.state.GetPreferenceImagesPerSecond();
-		if(state > imagesPerSecond.Length-1){
-			state = 0;
-			this.state.SetPreferenceImagesPerSecond(state);
+		int index = state.GetPreferenceImagesPerSecond();
+		if(index > imagesPerSecond.Length-1){
+			index = 0;
+			state.SetPreferenceImagesPerSecond(index);
 		}
-		return state;
+		return index;
 		
 	}
 	
 	//open images per second drop down
-	public int OpenDropdown4(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
+	public int OpenImagesPerSecondDropdown(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
 		gui.AddLabel(state.GetDialog(22), containerID, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 9, 7, Game.GUI_UV_RADIO_BOX_HEADER);
 		for(int i = 0; i < imagesPerSecond.Length; i++){
 			gui.AddRadio(imagesPerSecond[i], containerID, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 9, 7, Game.GUI_UV_RADIO_BOX_VALUE, dropdownSelect, i, Game.GUI_UV_RADIO_BUTTON_ON, Game.GUI_UV_RADIO_BUTTON_OFF, rB, 1);
@@ -307,17 +307,17 @@ public class Preferences : MonoBehaviour {
 	}
 	
 	private int GetDefaultTransmitTime(){
-		int state = this.state.GetPreferenceTransmitTime();
-		if(state > transmitTimes.Length-1){
-			state = 0;
-			this.state.SetPreferenceTransmitTime(state);
+		int index = state.GetPreferenceTransmitTime();
+		if(index > transmitTimes.Length-1){
+			index = 0;
+			state.SetPreferenceTransmitTime(index);
 		}
-		return state;
+		return index;
 		
 	}
 	
 	//open start stop sound drop down
-	public int OpenDropdown5(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
+	public int OpenStartStopSoundDropdown(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
 		gui.AddLabel(state.GetDialog(43), containerID, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 9, 7, Game.GUI_UV_RADIO_BOX_HEADER);
 		for(int i = 0; i < startStopSound.Length; i++){
 			gui.AddRadio(startStopSound[i], containerID, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 9, 7, Game.GUI_UV_RADIO_BOX_VALUE, dropdownSelect, i, Game.GUI_UV_RADIO_BUTTON_ON, Game.GUI_UV_RADIO_BUTTON_OFF, rB, 1);
@@ -328,17 +328,17 @@ public class Preferences : MonoBehaviour {
 	}
 	
 	private int GetDefaultStartStopSound(){
-		int state = this.state.GetPreferenceStartStopSound();
-		if(state > startStopSound.Length-1){
-			state = 0;
-			this.state.SetPreferenceStartStopSound(state);
+		int index = state.GetPreferenceStartStopSound();
+		if(index > startStopSound.Length-1){
+			index = 0;
+			state.SetPreferenceStartStopSound(index);
 		}
-		return state;
+		return index;
 		
 	}
 	
 	//open screen saver times
-	public int OpenDropdown7(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
+	public int OpenScreenSaverTimeDropdown(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
 		gui.AddLabel(state.GetDialog(53), containerID, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 9, 7, Game.GUI_UV_RADIO_BOX_HEADER);
 		for(int i = 0; i < screenSaverTimes.Length; i++){
 			gui.AddRadio(screenSaverTimes[i], containerID, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 9, 7, Game.GUI_UV_RADIO_BOX_VALUE, dropdownSelect, i, Game.GUI_UV_RADIO_BUTTON_ON, Game.GUI_UV_RADIO_BUTTON_OFF, rB, 1);
@@ -353,17 +353,17 @@ public class Preferences : MonoBehaviour {
 	/// writes the corrected value back to state.
 	/// </summary>
 	private int GetDefaultCameraMirrored(){
-		int state = this.state.GetPreferenceCameraMirrored();
-		if(state > cameraMirrored.Length-1){
-			state = 0;
-			this.state.SetPreferenceCameraMirrored(state);
+		int index = state.GetPreferenceCameraMirrored();
+		if(index > cameraMirrored.Length-1){
+			index = 0;
+			state.SetPreferenceCameraMirrored(index);
 		}
-		return state;
+		return index;
 		
 	}
 	
 	//open camera mirrored
-	public int OpenDropdown6(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
+	public int OpenCameraMirroredDropdown(int containerID, DropdownDelegate dropdownSelect, RadioBox rB){
 		gui.AddLabel(state.GetDialog(52), containerID, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 9, 7, Game.GUI_UV_RADIO_BOX_HEADER);
 		for(int i = 0; i < cameraMirrored.Length; i++){
 			gui.AddRadio(cameraMirrored[i], containerID, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 9, 7, Game.GUI_UV_RADIO_BOX_VALUE, dropdownSelect, i, Game.GUI_UV_RADIO_BUTTON_ON, Game.GUI_UV_RADIO_BUTTON_OFF, rB, 1);
@@ -374,12 +374,12 @@ public class Preferences : MonoBehaviour {
 	}
 	
 	private int GetDefaultScreenSaverTime(){
-		int state = this.state.GetPreferenceScreenSaverTime();
-		if(state > screenSaverTimes.Length-1){
-			state = 0;
-			this.state.SetPreferenceScreenSaverTime(state);
+		int index = state.GetPreferenceScreenSaverTime();
+		if(index > screenSaverTimes.Length-1){
+			index = 0;
+			state.SetPreferenceScreenSaverTime(index);
 		}
-		return state;
+		return index;
 		
 	}
 	
