@@ -294,14 +294,14 @@ public class AudioManager : MonoBehaviour
 
     private void StartPlayback()
     {
-        if (state.GetPreferenceStartStopSound() == 0 && !isInTalkToBabyMode) state.PlaySound(0);
+        if (state.GetPreferenceStartStopSound() == 0 && !isInTalkToBabyMode) state.PlaySound(State.Sound.Start);
 
         output.Play();
     }
 
     private void PausePlayback()
     {
-        if (output.isPlaying && state.GetPreferenceStartStopSound() == 0 && !isInTalkToBabyMode) state.PlaySound(1);
+        if (output.isPlaying && state.GetPreferenceStartStopSound() == 0 && !isInTalkToBabyMode) state.PlaySound(State.Sound.Stop);
         
         output.Stop();
 

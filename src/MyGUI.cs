@@ -52,7 +52,7 @@ public class MyGUI : MonoBehaviour
 	/// Elements lie this much in front of their container.
 	/// </summary>
 	public static float ELEMENT_Z = 0.1f;
-	public static int CLICK_SOUND = 4;
+	public static int CLICK_SOUND = (int)State.Sound.Click;
 
 	private PlaySoundDelegate playSound;
 	internal GameInput gameInput;

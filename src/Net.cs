@@ -70,7 +70,7 @@ public class Net : MonoBehaviour {
 		connectedClients = 0;
 		Network.sendRate = SEND_RATE;
 		Network.incomingPassword = NET_PASSWORD;
-		// The port comes from stored preferences and must match what clients use in ServerIPFOund,
+		// The port comes from stored preferences and must match what clients use in ServerIPFound,
 		// or joins fail.
 		NetworkConnectionError error = Network.InitializeServer (NUMBER_OF_CONNECTIONS, state.GetPreferenceServerPort (), false);
 		if (error != NetworkConnectionError.NoError) {
@@ -100,7 +100,7 @@ public class Net : MonoBehaviour {
 		deliberateStop = false;
 		// Gives the broadcast service this device's own address, set before searching begins.
 		lanBroadcastService.ipAddress = Network.player.ipAddress;
-		LANBroadcastService.delJoinServer joinS = new LANBroadcastService.delJoinServer (ServerIPFOund);
+		LANBroadcastService.delJoinServer joinS = new LANBroadcastService.delJoinServer (ServerIPFound);
 		LANBroadcastService.delStartServer startS = new LANBroadcastService.delStartServer (ServerStart);
 		lanBroadcastService.StartSearchBroadCasting (joinS, startS);
 	
@@ -202,7 +202,7 @@ public class Net : MonoBehaviour {
 		}
 	}
 	
-	public void ServerIPFOund (string ip)
+	public void ServerIPFound (string ip)
 	{
 		NetworkConnectionError error = Network.Connect (ip,	state.GetPreferenceServerPort (), NET_PASSWORD);
 		if (error == NetworkConnectionError.NoError) {

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class State : MonoBehaviour
 {
-	// Sounds: Start and Stop are the ones AudioManager plays as 0 and 1.
+	// Sounds, by their index in sounds.
 	public enum Sound { Start = 0, Stop = 1, Beep = 2, Relax = 3, Click = 4 };
 
 	public AudioClip[] sounds;

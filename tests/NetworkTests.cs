@@ -68,7 +68,7 @@ public class NetworkTests
 		Harness h = new Harness().ToMenu();
 		h.State.SetPreferenceServerPort(((IPEndPoint)babyUnit.LocalEndpoint).Port);
 		h.Tap("GUI_UV_CLIENT_BUTTON");
-		GameObject.Find("/Net").GetComponent<Net>().ServerIPFOund("127.0.0.1");
+		GameObject.Find("/Net").GetComponent<Net>().ServerIPFound("127.0.0.1");
 		using (TcpClient parent = babyUnit.AcceptTcpClient())
 		{
 			BinaryReader reader = new BinaryReader(parent.GetStream());
