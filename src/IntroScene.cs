@@ -44,10 +44,8 @@ public class IntroScene : MonoBehaviour {
 	
 	public int GetMyLocale()
 	{
-	    int _langKey = 0;
-
 		// Always 0, so Languages is always initialized with key 0.
-		return _langKey;
+		return 0;
 	}
 
 	// Use this for initialization

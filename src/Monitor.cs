@@ -42,9 +42,9 @@ public class Monitor : MonoBehaviour {
 	Lamp lampBatteryRecording;
 	Lamp lampBatterySelf;
 	Mesh3D waitingCircle;
-	UnityEngine.Transform symbolFingerGesture;
-	UnityEngine.Transform symbolPinchGesture;
-	UnityEngine.Transform symbolNoCamera;
+	Transform symbolFingerGesture;
+	Transform symbolPinchGesture;
+	Transform symbolNoCamera;
 	public bool hasBatteryWarningBeenShown;
 	bool isScreenDimZZZVisible;
 	float screenDimZZZLast;

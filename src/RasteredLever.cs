@@ -126,8 +126,7 @@ public class RasteredLever : MonoBehaviour
 	
 	private void SetPosition (int position)
 	{
-		Vector3 pos = new Vector3 ();
-		pos = transform.localPosition;
+		Vector3 pos = transform.localPosition;
 		// Maps step 8 to x = 0 and step 0 to x = -0.5 on a unit-wide track.
 		pos.x =  -0.5f + (position / RASTER_STEPS);
 		transform.localPosition = pos;

@@ -70,7 +70,7 @@ public class VideoPreview : MonoBehaviour
         // Example: with aspect 1.778, 0.6 * 0.6 / 1.778 is about 0.2025. The width is 1.778 *
         // 0.85, about 1.511, so the height is about 0.306.
         aspectRatio = VideoPreview.BASE_SCREEN_RATIO * (VideoPreview.BASE_SCREEN_RATIO / Camera.main.aspect);
-        anchor = gameObject.transform.parent.transform;
+        anchor = transform.parent;
         ScaleLocal(Camera.main.aspect * VideoPreview.MAX_WIDTH, (Camera.main.aspect * VideoPreview.MAX_WIDTH) * aspectRatio);
         baseScale = transform.localScale;
         // World units per screen pixel, taking the visible width as Camera.main.aspect units.
@@ -104,7 +104,7 @@ public class VideoPreview : MonoBehaviour
             corner = (Corners)newCorner;
             // Corners are declared in clockwise order, so the enum value equals the number of
             // quarter turns; e.g. DownRight (2) rotates by -180 degrees.
-            restRotation *= Quaternion.Euler(0, 0, (int)-90 * newCorner);
+            restRotation *= Quaternion.Euler(0, 0, -90 * newCorner);
             currentRestRotation = restRotation;
             transform.rotation = restRotation;
             // These corners lie at 90 or 270 degrees, so the preview lies on its side and is sized
@@ -127,7 +127,7 @@ public class VideoPreview : MonoBehaviour
                 Vector2 move = game.gameInput.touchPosition[finger];
                 Vector2 director = move - moveStart;
                 // When both axes are equal, the move counts as vertical.
-                bool isMoveHorizontal = Mathf.Abs(director.x) > Mathf.Abs(director.y) ? true : false;
+                bool isMoveHorizontal = Mathf.Abs(director.x) > Mathf.Abs(director.y);
 
                 // quadrant is where the touch started around the preview, so the same screen
                 // direction counts as clockwise on one side and counter-clockwise on the other.
@@ -293,7 +293,7 @@ public class VideoPreview : MonoBehaviour
             Vector3 newScale = new Vector3(transform.localScale.x + zoomVector, transform.localScale.y + zoomVector, 1);
             // In the sideways corners the local y axis lies across the screen, so the on-screen
             // width is read from y.
-            float scale = ((int)corner == (int)Corners.UpLeft || corner == Corners.DownRight) ? newScale.x : newScale.y;
+            float scale = (corner == Corners.UpLeft || corner == Corners.DownRight) ? newScale.x : newScale.y;
 
             // Zoom is held between 70 percent of the base width and the full view width, which is
             // Camera.main.aspect units.
@@ -356,8 +356,7 @@ public class VideoPreview : MonoBehaviour
         // GetAngleOnCircle divides by the perimeter derived from it.
         restPosition = new Vector3(upperLeftCorner.x, upperLeftCorner.y, transform.position.z);
         Vector2 direction = new Vector2(anchor.position.x, anchor.position.y) - new Vector2(restPosition.x, restPosition.y);
-        float fLength = direction.magnitude;
-        radius = fLength;
+        radius = direction.magnitude;
         perimeter = 2 * Mathf.PI * radius;
     }
 
@@ -402,7 +401,7 @@ public class VideoPreview : MonoBehaviour
     {
         // Keeps the current height and derives the width from the frame: 640 x 480 gives a ratio
         // of 0.75, so a height of 0.306 gives a width of 0.408.
-        aspectRatio = (float)height / (float)width;
+        aspectRatio = (float)height / width;
         ScaleLocal(baseScale.y / aspectRatio, baseScale.y);
         // Later resets and zoom limits use this new size.
         baseScale = transform.localScale;
@@ -429,7 +428,7 @@ public class VideoPreview : MonoBehaviour
     {
         if (isVertical)
         {
-            ScaleLocal(baseScale.y, (baseScale.y) * aspectRatio);
+            ScaleLocal(baseScale.y, baseScale.y * aspectRatio);
         }
         else
         {
